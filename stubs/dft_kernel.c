@@ -21,48 +21,7 @@ typedef struct
   double forward_scale, backward_scale;
 } descriptor;
 
-int64_t FFTDftiCreateDescriptorLengths(descriptor **handle, int precision, int domain,
-                                       int dimension, const int *lengths)
-{
-  *handle = NULL;
-  if ((precision != SINGLE && precision != DOUBLE) ||
-      (domain != COMPLEX_COMPLEX && domain != REAL_COMPLEX) || dimension < 1)
-    return INVALID_CONFIGURATION;
-  for (int i = 0; i < dimension; i++)
-    if (lengths[i] < 1)
-      return INVALID_CONFIGURATION;
-  descriptor *d = calloc(1, sizeof *d);
-  int *own = malloc(dimension * sizeof *own);
-  if (!d || !own)
-  {
-    free(d);
-    free(own);
-    return MEMORY_ERROR;
-  }
-  memcpy(own, lengths, dimension * sizeof *own);
-  d->precision = precision;
-  d->domain = domain;
-  d->dimension = dimension;
-  d->lengths = own;
-  d->placement = INPLACE;
-  d->strides[1] = 1;
-  d->transforms = 1;
-  d->forward_scale = d->backward_scale = 1;
-  *handle = d;
-  return NO_ERROR;
-}
-
-int64_t FFTDftiCreateDescriptor(descriptor **handle, int precision, int domain, int dimension,
-                                int length)
-{
-  if (dimension != 1)
-  {
-    *handle = NULL;
-    return INVALID_CONFIGURATION;
-  }
-  return FFTDftiCreateDescriptorLengths(handle, precision, domain, 1, &length);
-}
-
+/* A new descriptor with every setting of the source and its own copy of the lengths. */
 int64_t FFTDftiCopyDescriptor(const descriptor *source, descriptor **copy)
 {
   if (!source)
@@ -80,6 +39,33 @@ int64_t FFTDftiCopyDescriptor(const descriptor *source, descriptor **copy)
   d->lengths = own;
   *copy = d;
   return NO_ERROR;
+}
+
+int64_t FFTDftiCreateDescriptorLengths(descriptor **handle, int precision, int domain,
+                                       int dimension, const int *lengths)
+{
+  *handle = NULL;
+  if ((precision != SINGLE && precision != DOUBLE) ||
+      (domain != COMPLEX_COMPLEX && domain != REAL_COMPLEX) || dimension < 1)
+    return INVALID_CONFIGURATION;
+  for (int i = 0; i < dimension; i++)
+    if (lengths[i] < 1)
+      return INVALID_CONFIGURATION;
+  /* The defaults: in place, input strides {0, 1}, one transform, distance 0, both scales 1. */
+  descriptor settings = { precision, domain, dimension, (int *)lengths, INPLACE, { 0, 1 }, 1, 0, 0,
+                          1, 1 };
+  return FFTDftiCopyDescriptor(&settings, handle);
+}
+
+int64_t FFTDftiCreateDescriptor(descriptor **handle, int precision, int domain, int dimension,
+                                int length)
+{
+  if (dimension != 1)
+  {
+    *handle = NULL;
+    return INVALID_CONFIGURATION;
+  }
+  return FFTDftiCreateDescriptorLengths(handle, precision, domain, 1, &length);
 }
 
 int64_t FFTDftiCommitDescriptor(const descriptor *d)
