@@ -146,7 +146,7 @@ namespace CenterSpace.NMath.Kernel
         int[] strides = new int[2];
         strides[0] = DataOffset;
         strides[1] = value;
-        int status = MKLWrapper.FFTDftiSetValue(desc_handle_, NDftiConfigParam.DftiInputStrides, strides);
+        MKLWrapper.FFTDftiSetValue(desc_handle_, NDftiConfigParam.DftiInputStrides, strides);
         MKLWrapper.FFTDftiCommitDescriptor(desc_handle_);
       }
     }
@@ -181,7 +181,7 @@ namespace CenterSpace.NMath.Kernel
       }
       set
       {
-        int status = MKLWrapper.FFTDftiSetValue(desc_handle_, NDftiConfigParam.DftiNumberOfTransforms, value);
+        MKLWrapper.FFTDftiSetValue(desc_handle_, NDftiConfigParam.DftiNumberOfTransforms, value);
         MKLWrapper.FFTDftiCommitDescriptor(desc_handle_);
       }
     }
@@ -196,28 +196,28 @@ namespace CenterSpace.NMath.Kernel
       }
       set
       {
-        int status = MKLWrapper.FFTDftiSetValue(desc_handle_, NDftiConfigParam.DftiInputDistance, value);
+        MKLWrapper.FFTDftiSetValue(desc_handle_, NDftiConfigParam.DftiInputDistance, value);
         MKLWrapper.FFTDftiCommitDescriptor(desc_handle_);
       }
     }
 
     public void SetInPlace()
     {
-      int status = MKLWrapper.FFTDftiSetValue(desc_handle_,
+      MKLWrapper.FFTDftiSetValue(desc_handle_,
         NDftiConfigParam.DftiPlacement, NDftiConfigValue.DftiInplace);
       MKLWrapper.FFTDftiCommitDescriptor(desc_handle_);
     }
 
     public void SetOutOfPlace()
     {
-      int status = MKLWrapper.FFTDftiSetValue(desc_handle_,
+      MKLWrapper.FFTDftiSetValue(desc_handle_,
         NDftiConfigParam.DftiPlacement, NDftiConfigValue.DftiNotInplace);
       MKLWrapper.FFTDftiCommitDescriptor(desc_handle_);
     }
 
     public void SetForwardScale(double scale)
     {
-      int status = MKLWrapper.FFTDftiSetValue(desc_handle_,
+      MKLWrapper.FFTDftiSetValue(desc_handle_,
         NDftiConfigParam.DftiForwardScale, scale);
       MKLWrapper.FFTDftiCommitDescriptor(desc_handle_);
     }
@@ -244,7 +244,7 @@ namespace CenterSpace.NMath.Kernel
 
     public void SetBackwardScale(double scale)
     {
-      int status = MKLWrapper.FFTDftiSetValue(desc_handle_,
+      MKLWrapper.FFTDftiSetValue(desc_handle_,
         NDftiConfigParam.DftiBackwardScale, scale);
       MKLWrapper.FFTDftiCommitDescriptor(desc_handle_);
     }
